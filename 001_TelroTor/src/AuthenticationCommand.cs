@@ -1,0 +1,36 @@
+using System.Linq;
+using System.Text;
+
+namespace TelroTor
+{
+    /// <summary>
+    /// Builds a semicolon-delimited request whose first field is 2; arguments missing from mArgList
+    /// throw KeyNotFoundException because the indexer is used directly.
+    /// </summary>
+    class AuthenticationCommand : Command
+    {
+        public override int getCommandBuffer(ref StringBuilder buffer)
+        {  
+            buffer.Append(2);
+            buffer.Append(';');
+            buffer.Append(mArgList["UserName"]);
+            buffer.Append(';');
+            buffer.Append(mArgList["Password"]);
+            buffer.Append(';');
+            buffer.Append(mArgList["S3"]);
+            buffer.Append(';');
+            buffer.Append(mArgList["Command"]);
+            buffer.Append(';');
+            // Returns 1 here, while BlockExeCommand returns 0 from the same method.
+            return 1;
+        }
+
+        public override CommandResponse execute()
+        {
+            Service service = Service.Instance;
+            return service.SendCommand(this);
+        }
+        
+    }
+
+}

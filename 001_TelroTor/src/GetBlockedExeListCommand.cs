@@ -1,0 +1,23 @@
+using System.Text; 
+
+namespace TelroTor
+{
+    class GetBlockedExeListCommand: Command
+    {
+        //User
+        public override int getCommandBuffer(ref StringBuilder buffer)
+        {
+            buffer.Append(518.ToString());
+            buffer.Append(";");
+            buffer.Append(getArgumentForIndex("User"));
+            buffer.Append(";");
+            return 0;
+        }
+
+        public override CommandResponse execute()
+        {
+            Service service = Service.Instance;
+            return service.SendCommand(this);
+        }
+    }
+}
