@@ -134,13 +134,13 @@ namespace TelroTor
             {
                 if (cResponse.getStatus() == 1)
                 {
-                    NavigationService.Navigate(new SelectUserNew(winUserList, childList));
+                    NavigationService.Navigate(new SelectUser(winUserList, childList));
                 }
                 else
                 {
                     winUser.setChildId("");
                     winUser.setChildUser("");
-                    NavigationService.Navigate(new SelectUserNew(winUserList, childList));
+                    NavigationService.Navigate(new SelectUser(winUserList, childList));
                 }
             }
             catch (Exception)
@@ -151,12 +151,12 @@ namespace TelroTor
 
         private void back_left_button_click(object sender, MouseButtonEventArgs e)
         {
-            NavigationService.Navigate(new SelectUserNew(winUserList, childList));
+            NavigationService.Navigate(new SelectUser(winUserList, childList));
         }
 
         private void back_right_button_click(object sender, MouseButtonEventArgs e)
         {
-            NavigationService.Navigate(new SelectUserNew(winUserList, childList));
+            NavigationService.Navigate(new SelectUser(winUserList, childList));
         }
 
         private void save_Click(object sender, RoutedEventArgs e)
@@ -182,7 +182,7 @@ namespace TelroTor
 
         private void cancel_Click(object sender, RoutedEventArgs e)
         {
-            NavigationService.Navigate(new SelectUserNew(winUserList, childList));
+            NavigationService.Navigate(new SelectUser(winUserList, childList));
         }
 
         private void profile_checked(object sender, RoutedEventArgs e, System.Windows.Controls.Border border, System.Windows.Controls.RadioButton radioButton)

@@ -17,6 +17,8 @@ using System.ComponentModel;
 using Microsoft.Win32;
 using System.Windows.Threading;
 using System.Diagnostics;
+using System.Windows.Interop;
+using System.ServiceProcess;
 
 namespace TelroTor
 {
@@ -390,13 +392,13 @@ namespace TelroTor
                         }
                         else { 
                             getWindowsUsersList(ref winUserList);getChildList(ref childList);
-                            NavigationService.Navigate(new SelectUserNew(winUserList,childList));
+                            NavigationService.Navigate(new SelectUser(winUserList,childList));
                         }
                     }
                     else
                     {
                         getWindowsUsersList(ref winUserList); getChildList(ref childList);
-                        NavigationService.Navigate(new SelectUserNew(winUserList,childList));
+                        NavigationService.Navigate(new SelectUser(winUserList,childList));
 
                     }
                 }

@@ -90,13 +90,13 @@ namespace TelroTor
 
         private void back_left_button_click(object sender, MouseButtonEventArgs e)
         {
-            NavigationService.Navigate(new SelectUserNew(winUserList, childList));
+            NavigationService.Navigate(new SelectUser(winUserList, childList));
             return;
         }
 
         private void back_right_button_click(object sender, MouseButtonEventArgs e)
         {
-            NavigationService.Navigate(new SelectUserNew(winUserList, childList));
+            NavigationService.Navigate(new SelectUser(winUserList, childList));
             return;
         }
 

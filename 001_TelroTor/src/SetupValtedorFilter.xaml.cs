@@ -109,17 +109,17 @@ namespace TelroTor
 
         private void back_left_button_click(object sender, MouseButtonEventArgs e)
         {
-            NavigationService.Navigate(new SelectUserNew(winUserList, childList));
+            NavigationService.Navigate(new SelectUser(winUserList, childList));
         }
 
         private void back_right_button_click(object sender, MouseButtonEventArgs e)
         {
-            NavigationService.Navigate(new SelectUserNew(winUserList, childList));
+            NavigationService.Navigate(new SelectUser(winUserList, childList));
         }
 
         private void select_user_click(object sender, RoutedEventArgs e)
         {
-            NavigationService.Navigate(new SelectUserNew(winUserList, childList));
+            NavigationService.Navigate(new SelectUser(winUserList, childList));
         }
 
         private void web_slider_value_changed(object sender, RoutedPropertyChangedEventArgs<double> e)

@@ -1,0 +1,10 @@
+namespace TelroTor {
+    using System.Windows;
+    
+    
+    /// <summary>
+    /// App
+    /// </summary>
+    public partial class App : System.Windows.Application {
+    }
+}

@@ -1,0 +1,22 @@
+using System.Text;
+
+namespace TelroTor
+{
+    class SetSysMobiUserMapCommand : Command
+    {
+        public override int getCommandBuffer(ref StringBuilder buffer)
+        {
+            buffer.Append(((int)COMMAND.DEACTIVATE_CHILD).ToString());
+            buffer.Append(";");
+            buffer.Append(getArgumentForIndex("UserMap"));
+            buffer.Append(";");
+            return 0;
+        }
+
+        public override CommandResponse execute()
+        {
+            Service service = Service.Instance;
+            return service.SendCommand(this);
+        }
+    }
+}
