@@ -1,6 +1,7 @@
 // Stand-in for the product's filter service, a Windows service that is not part of this code.
 // It keeps its state from a plain data file in memory and answers TelroTor's requests on the
-// pipe "telrotor_pipe", computing each reply from that state.
+// pipe "telrotor_pipe" and the notifier's on "synotec_pipe", computing each reply from that
+// state; a saved profile is pushed to the notifier's own pipe.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -24,11 +25,12 @@ namespace ValtedorService
         private List<string[]> devices, children, windowsUsers;
         private Dictionary<string, string> userMap;
         private Dictionary<string, List<string>> blocked;
+        private Dictionary<string, string> notifierPipes;
         private int lastSequenceNo = 0;
         private int signedInSequenceNo = 0;
         private volatile bool running;
-        private NamedPipeServerStream telrotorPipe;
-        private Thread telrotorThread;
+        private readonly Dictionary<string, NamedPipeServerStream> servers = new Dictionary<string, NamedPipeServerStream>();
+        private readonly List<Thread> threads = new List<Thread>();
 
         /// <summary>
         /// Replaces the whole state with the data file's; no one is signed in afterwards.
@@ -42,6 +44,7 @@ namespace ValtedorService
                 windowsUsers = new List<string[]>();
                 userMap = new Dictionary<string, string>();
                 blocked = new Dictionary<string, List<string>>();
+                notifierPipes = new Dictionary<string, string>();
                 signedInSequenceNo = 0;
                 foreach (string raw in File.ReadAllLines(path))
                 {
@@ -95,16 +98,19 @@ namespace ValtedorService
                         return userMap.Count == 0 ? "Disabled" : string.Concat(userMap.Select(p => p.Key + "," + p.Value + ";"));
                     case 0x103:
                         // "sid, childId;" records; child id 0 removes the user's profile.
+                        List<string> sids = new List<string>();
                         for (int i = 1; i < f.Length; i++)
                         {
                             string[] pair = f[i].Split(',');
                             if (pair.Length < 2)
                                 continue;
+                            sids.Add(pair[0].Trim());
                             if (pair[1].Trim() == "0")
                                 userMap.Remove(pair[0].Trim());
                             else
                                 userMap[pair[0].Trim()] = pair[1].Trim();
                         }
+                        new Thread(() => notify(sids)) { IsBackground = true }.Start();
                         return "Success";
                     case 0x104:
                         return records(windowsUsers, "EMPTY");
@@ -132,6 +138,10 @@ namespace ValtedorService
                         return "Success";
                     case 0x20B:
                         return update;
+                    case 0x300:
+                        // The notifier of Windows user f[1] waits on pipe f[2].
+                        notifierPipes[f[1]] = f[2];
+                        return profileOf(f[1]);
                 }
             }
             return "Unknown command " + code;
@@ -140,6 +150,60 @@ namespace ValtedorService
         private static string records(List<string[]> list, string none)
         {
             return list.Count == 0 ? none : string.Concat(list.Select(r => string.Join(",", r) + ";"));
+        }
+
+        /// <summary>
+        /// The name of the profile that filters a Windows user, or "FilterDisabled".
+        /// </summary>
+        private string profileOf(string user)
+        {
+            string[] windowsUser = windowsUsers.FirstOrDefault(u => u[0] == user);
+            string childId;
+            if (windowsUser == null || !userMap.TryGetValue(windowsUser[2], out childId))
+                return "FilterDisabled";
+            string[] child = children.FirstOrDefault(c => c[0] == childId);
+            return child == null ? "FilterDisabled" : child[2];
+        }
+
+        /// <summary>
+        /// Tells the notifier of each user whose profile was saved: its icon, then a balloon.
+        /// </summary>
+        private void notify(List<string> sids)
+        {
+            foreach (string sid in sids)
+            {
+                string pipeName, profile;
+                lock (this)
+                {
+                    string[] windowsUser = windowsUsers.FirstOrDefault(u => u[2] == sid);
+                    if (windowsUser == null || !notifierPipes.TryGetValue(windowsUser[0], out pipeName))
+                        continue;
+                    profile = profileOf(windowsUser[0]);
+                }
+                push(pipeName, 0x401 + ";" + profile + ";");
+                push(pipeName, 0x400 + ";Valtedor Web Filter;" + (profile == "FilterDisabled" ? "Web filtering is off" : "Web is filtered with " + profile) + ";");
+            }
+        }
+
+        /// <summary>
+        /// One connection a message; it is held until the notifier lets go, so the next one finds
+        /// the notifier waiting again.
+        /// </summary>
+        private static void push(string pipeName, string text)
+        {
+            try
+            {
+                using (NamedPipeClientStream client = new NamedPipeClientStream(".", pipeName, PipeDirection.InOut))
+                {
+                    client.Connect(5000);
+                    writeReply(client, text);
+                    client.Read(new byte[1], 0, 1);
+                }
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine(pipeName + ": " + e.Message);
+            }
         }
 
         private bool isRegistered()
@@ -175,8 +239,12 @@ namespace ValtedorService
         public void Start()
         {
             running = true;
-            telrotorThread = new Thread(serveTelrotor) { IsBackground = true };
-            telrotorThread.Start();
+            foreach (string name in new[] { "telrotor_pipe", "synotec_pipe" })
+            {
+                Thread thread = new Thread(serve) { IsBackground = true };
+                threads.Add(thread);
+                thread.Start(name);
+            }
         }
 
         /// <summary>
@@ -185,43 +253,52 @@ namespace ValtedorService
         public void Stop()
         {
             running = false;
-            try
+            foreach (string name in new[] { "telrotor_pipe", "synotec_pipe" })
             {
-                using (NamedPipeClientStream wake = new NamedPipeClientStream(".", "telrotor_pipe"))
-                    wake.Connect(100);
+                try
+                {
+                    using (NamedPipeClientStream wake = new NamedPipeClientStream(".", name))
+                        wake.Connect(100);
+                }
+                catch (Exception) { }
             }
-            catch (Exception) { }
-            telrotorPipe?.Dispose();
-            telrotorThread?.Join();
+            lock (servers)
+                foreach (NamedPipeServerStream server in servers.Values)
+                    server.Dispose();
+            threads.ForEach(thread => thread.Join());
+            threads.Clear();
         }
 
         /// <summary>
-        /// One client at a time, many requests per connection: 4-byte text length, 4-byte
-        /// sequence number, then the text.
+        /// One client at a time, many requests per connection: the 4-byte text length, on
+        /// telrotor_pipe the 4-byte sequence number, then the text.
         /// </summary>
-        private void serveTelrotor()
+        private void serve(object name)
         {
+            int headSize = name.Equals("telrotor_pipe") ? 8 : 4;
             while (running)
             {
                 try
                 {
-                    using (telrotorPipe = new NamedPipeServerStream("telrotor_pipe", PipeDirection.InOut, 1))
+                    using (NamedPipeServerStream pipe = new NamedPipeServerStream((string)name, PipeDirection.InOut, 1))
                     {
-                        telrotorPipe.WaitForConnection();
+                        lock (servers)
+                            servers[(string)name] = pipe;
+                        pipe.WaitForConnection();
                         byte[] head;
-                        while (running && (head = readExactly(telrotorPipe, 8)) != null)
+                        while (running && (head = readExactly(pipe, headSize)) != null)
                         {
-                            byte[] text = readExactly(telrotorPipe, BitConverter.ToInt32(head, 0));
+                            byte[] text = readExactly(pipe, BitConverter.ToInt32(head, 0));
                             if (text == null)
                                 break;
-                            writeReply(telrotorPipe, Handle(BitConverter.ToInt32(head, 4), ascii(text)));
+                            writeReply(pipe, Handle(headSize == 8 ? BitConverter.ToInt32(head, 4) : 0, ascii(text)));
                         }
                     }
                 }
                 catch (Exception e)
                 {
                     if (running)
-                        Console.Error.WriteLine("telrotor_pipe: " + e.Message);
+                        Console.Error.WriteLine(name + ": " + e.Message);
                 }
             }
         }

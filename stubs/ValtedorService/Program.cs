@@ -15,7 +15,7 @@ namespace ValtedorService
             FilterService service = new FilterService();
             service.Load(dataFile);
             service.Start();
-            Console.WriteLine("Stand-in filter service: state from " + dataFile + ", pipe telrotor_pipe.");
+            Console.WriteLine("Stand-in filter service: state from " + dataFile + ", pipes telrotor_pipe and synotec_pipe.");
             string prefix = ConfigurationManager.AppSettings["UpdatePrefix"];
             try
             {
