@@ -205,10 +205,12 @@ namespace TelroTor
 
         private void back_left_button_click(object sender, MouseButtonEventArgs e)
         {
+            NavigationService.Navigate(new SelectUser(winUserList, childList));
         }
 
         private void back_right_button_click(object sender, MouseButtonEventArgs e)
         {
+            NavigationService.Navigate(new SelectUser(winUserList, childList));
         }
 
         private void save_Click(object sender, RoutedEventArgs e)
@@ -269,6 +271,7 @@ namespace TelroTor
 
         private void cancel_Click(object sender, RoutedEventArgs e)
         {
+            NavigationService.Navigate(new SelectUser(winUserList, childList));
         }
 
         private void browse_Click(object sender, RoutedEventArgs e)

@@ -325,6 +325,11 @@ namespace TelroTor
                     isInstalled = false;
                 }
             }
+            // An account not yet set up on this PC signs in on LoginNew, which registers the PC.
+            if ((_args.Length >= 2 && _args.ElementAt(1).Equals("installer")) || (_args.Length < 2 && !isInstalled))
+            {
+                this._mainFrame.Source = new Uri("LoginNew.xaml", UriKind.Relative);
+            }
 
 
             bool validFlag = false;

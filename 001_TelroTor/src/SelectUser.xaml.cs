@@ -147,6 +147,39 @@ namespace TelroTor
             }
         }
 
+        /// <summary>
+        /// Reached by Navigate(new Uri("SelectUser.xaml")) after a device sign-in: the Windows
+        /// users come from the service, and SetupValtedorFilter loads the profiles of users whose
+        /// child id is "-1".
+        /// </summary>
+        public SelectUser()
+            : this(getWindowsUsers())
+        {
+        }
+
+        private static List<WinUser> getWindowsUsers()
+        {
+            List<WinUser> users = new List<WinUser>();
+            CommandResponse response = new GetWindowsUsersCommand().execute();
+            if (response == null || response.getStatus() != 1)
+                return users;
+            // Records are "name,type,sid;".
+            foreach (string record in response.getArgumentForIndex("UsersList").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] fields = record.Split(',');
+                if (fields.Length < 3)
+                    continue;
+                WinUser winUser = new WinUser();
+                winUser.setUserName(fields[0]);
+                winUser.setUserType(fields[1]);
+                winUser.setUserSid(fields[2]);
+                winUser.setChildId("-1");
+                winUser.setChildUser("");
+                users.Add(winUser);
+            }
+            return users;
+        }
+
         public SelectUser(List<WinUser> wUserList, Dictionary<int, string> childList)
             : this(wUserList)
         {

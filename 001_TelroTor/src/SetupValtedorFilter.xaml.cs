@@ -142,6 +142,11 @@ namespace TelroTor
             NavigationService.Navigate(new ChangeWebFilterNew(winUserList, winUser, imagePath, childList));
         }
 
+        private void app_configure_left_down(object sender, MouseButtonEventArgs e)
+        {
+            NavigationService.Navigate(new ChangeAppBlocker(winUserList, winUser, imagePath, childList));
+        }
+
         /// <summary>
         /// Runs only while childList is empty; once the child list is loaded, re-checking just
         /// clears the box and returns.
