@@ -17,7 +17,8 @@ namespace TelroTor
         private Dictionary<int, string> childList;
 
         /// <summary>
-        /// Opened from the notifier there is no user list, so the back control is hidden.
+        /// fromNotifier: opened by the notifier's "ValtedorUptodate:" argument. Without a user
+        /// list there is no user selection to return to, so the back control is hidden.
         /// </summary>
         public ValtedorUptodate(List<WinUser> winUserList, Dictionary<int, string> childList, string currentVersion, bool fromNotifier)
         {
@@ -28,7 +29,7 @@ namespace TelroTor
             String backimagePath = AppDomain.CurrentDomain.BaseDirectory + "Images\\ic_back.png";
             brush.ImageSource = new BitmapImage(new Uri(backimagePath));
             backImage.Fill = brush;
-            if (fromNotifier || this.winUserList == null)
+            if (this.winUserList == null)
             {
                 backImage.Visibility = Visibility.Hidden;
             }
