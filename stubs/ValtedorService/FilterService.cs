@@ -18,7 +18,7 @@ namespace ValtedorService
         /// A reply's size goes out alone, then this pause, then its text: the client's first read
         /// must get only the size.
         /// </summary>
-        public const int ReplyPause = 200;
+        private const int ReplyPause = 200;
 
         private string email, password, uninstall, version, update;
         private int deviceLimit;
@@ -303,7 +303,7 @@ namespace ValtedorService
             }
         }
 
-        internal static string ascii(byte[] bytes)
+        private static string ascii(byte[] bytes)
         {
             return new string(bytes.Select(b => (char)b).ToArray());
         }
@@ -311,7 +311,7 @@ namespace ValtedorService
         /// <summary>
         /// Null when the client went away first.
         /// </summary>
-        internal static byte[] readExactly(Stream stream, int count)
+        private static byte[] readExactly(Stream stream, int count)
         {
             byte[] buffer = new byte[count];
             for (int done = 0, n; done < count; done += n)
@@ -320,7 +320,7 @@ namespace ValtedorService
             return buffer;
         }
 
-        internal static void writeReply(Stream stream, string text)
+        private static void writeReply(Stream stream, string text)
         {
             byte[] size = Encoding.ASCII.GetBytes(text.Length.ToString());
             stream.Write(size, 0, size.Length);
