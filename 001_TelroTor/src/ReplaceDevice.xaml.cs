@@ -229,14 +229,17 @@ namespace TelroTor
             authCommand.setArgument("UserName", userName);
             authCommand.setArgument("Password", password);
             // With no device selected or matched, this sends the same new device request as
-            // new_device, only without S3.
+            // new_device.
             if (!UUID.Equals(""))
             {
                 authCommand.setArgument("S3", UUID);
                 authCommand.setArgument("Command", "2");
             }
             else
+            {
                 authCommand.setArgument("Command", "1");
+                authCommand.setArgument("S3", "");
+            }
             CommandResponse response = authCommand.execute();
             // Only status 1 navigates on; otherwise the page stays as it is.
             if (response.getStatus() == 1)   //Authenticated
