@@ -23,9 +23,7 @@ namespace TelroTor
         public void setChildId(string childId) { this.childId = childId; }
         public string getChildUser() { return childUser; }
         public void setChildUser(string childUser) { this.childUser = childUser; }
-        public int getIndex() { return index; }
         public void setIndex(int index) { this.index = index; }
-        public bool getAppBlockerStatus() { return appBlockerStatus; }
         public void setAppBlockerStatus(bool appBlockerStatus) { this.appBlockerStatus = appBlockerStatus; }
     }
 }
