@@ -1,5 +1,7 @@
 using System;
+using System.ComponentModel;
 using System.IO;
+using System.Reflection;
 using System.Security.Principal;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -56,6 +58,44 @@ namespace Valtedor.Tests
         {
             Assert.False(enable("bob"));
             Assert.Equal("Valtedor Filter Disabled", notifyIcon.Text);
+        }
+
+        /// <summary>
+        /// The click handlers on the shared icon's balloons, which NotifyIcon keeps in
+        /// Component.Events under a private key (named as in Mono).
+        /// </summary>
+        private int balloonClickHandlers()
+        {
+            object key = typeof(NotifyIcon).GetField("BalloonTipClickedEvent", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            EventHandlerList events = (EventHandlerList)typeof(Component).GetProperty("Events", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(notifyIcon);
+            Delegate handlers = events[key];
+            return handlers == null ? 0 : handlers.GetInvocationList().Length;
+        }
+
+        private void showBalloon(string title)
+        {
+            ShowNotificationCommand balloon = new ShowNotificationCommand();
+            balloon.setArgument("Title", title);
+            balloon.setArgument("Notification", "3.0.144::3.0.145::");
+            balloon.execute(ref notifyIcon);
+        }
+
+        [Fact]
+        public void UpdateBalloonsLeaveOneClickHandlerThatTheNextBalloonRemoves()
+        {
+            enable("alice");
+            showBalloon("Valtedor Update Available");
+            showBalloon("Valtedor Update Available");
+            Assert.Equal(1, balloonClickHandlers());
+            showBalloon("Valtedor Web Filter");
+            Assert.Equal(0, balloonClickHandlers());
+        }
+
+        [Fact]
+        public void SecondNotifierOfTheSameUserFailsOnItsPipe()
+        {
+            Assert.NotNull(SynoTec.Service.Instance);
+            Assert.ThrowsAny<IOException>(() => new SynoTec.Service());
         }
 
         [Fact]

@@ -27,6 +27,8 @@ namespace SynoTec
                 if ((getArgumentForIndex("Status").Contains("FilterDisabled")))
                 {
                     path = AppDomain.CurrentDomain.BaseDirectory + "Images\\disabled.ico";
+                    if (notifyIcon.Icon != null)
+                        notifyIcon.Icon.Dispose();
                     notifyIcon.Icon = null;
                     notifyIcon.Icon = new System.Drawing.Icon(path);
                     notifyIcon.Visible = true;
@@ -34,6 +36,8 @@ namespace SynoTec
                     return false;
                 }
                 path = AppDomain.CurrentDomain.BaseDirectory + "Images\\active.ico";
+                if (notifyIcon.Icon != null)
+                    notifyIcon.Icon.Dispose();
                 notifyIcon.Icon = null;
                 notifyIcon.Icon = new System.Drawing.Icon(path);
                 notifyIcon.Visible = true;

@@ -35,6 +35,7 @@ namespace SynoTec
             catch (Exception ex)
             {
                 String exception = ex.Message.ToString();
+                throw;
             }
         }
         public bool waitForConnection()
@@ -173,6 +174,7 @@ namespace SynoTec
             try
             {
                 pServer.Close();
+                pClient.Close();
             }
             catch (IOException e) { }
             catch (Exception e) { }

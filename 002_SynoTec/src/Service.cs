@@ -121,7 +121,8 @@ namespace SynoTec
         }
        ~Service()
        {
-           mPipe.close();
+           if (mPipe != null)
+               mPipe.close();
 	       
 	   }
     }

@@ -7,6 +7,11 @@ namespace SynoTec
 {
     class ShowNotificationCommand : Command
     {
+        /// <summary>
+        /// The click handler of the last update balloon: the tray icon is shared, so each balloon
+        /// removes it, and a click removes it once the update is started.
+        /// </summary>
+        private static EventHandler updateClicked;
         public override int getCommandBuffer(ref StringBuilder buffer)
         {
             return 0;
@@ -15,10 +20,12 @@ namespace SynoTec
         {
             try
             {
+                notifyIcon.BalloonTipClicked -= updateClicked;
                 if (getArgumentForIndex("Title").Equals("Valtedor Update Available"))
                 {
                     notifyIcon.ShowBalloonTip(10000, getArgumentForIndex("Title"), "Click here to Install the Update.!", ToolTipIcon.Info);
-                    notifyIcon.BalloonTipClicked += new EventHandler(notifyIcon_Update_BalloonTipClicked);
+                    updateClicked = new EventHandler(notifyIcon_Update_BalloonTipClicked);
+                    notifyIcon.BalloonTipClicked += updateClicked;
                 }
                 else
                     notifyIcon.ShowBalloonTip(10000, getArgumentForIndex("Title"), getArgumentForIndex("Notification"), ToolTipIcon.Info);
@@ -30,6 +37,7 @@ namespace SynoTec
         }
         public void notifyIcon_Update_BalloonTipClicked(object sender, EventArgs e)
         {
+            ((NotifyIcon)sender).BalloonTipClicked -= updateClicked;
             try
             {
                 String processpath = AppDomain.CurrentDomain.BaseDirectory + "TelroTor.exe";
