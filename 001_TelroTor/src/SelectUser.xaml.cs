@@ -277,7 +277,7 @@ namespace TelroTor
             try
             {
                 // Create a request for the URL. 
-                WebRequest request = WebRequest.Create("http://portal.vendor.example/UpdateInfo.meta");
+                WebRequest request = WebRequest.Create("https://portal.vendor.example/UpdateInfo.meta");
                 request.Credentials = CredentialCache.DefaultCredentials;
 
                 // Get the response.
@@ -301,6 +301,8 @@ namespace TelroTor
             }
             catch (Exception)
             {
+                MessageBox.Show("Connection Error.! Try Again.!");
+                return;
             }
 
             int serverVersion = 0;

@@ -213,7 +213,7 @@ namespace SynoTec
             String response = "";
             try
             {
-                WebRequest request = WebRequest.Create("http://portal.vendor.example/UpdateInfo.meta");
+                WebRequest request = WebRequest.Create("https://portal.vendor.example/UpdateInfo.meta");
                 request.Credentials = CredentialCache.DefaultCredentials;
                 HttpWebResponse httpResponse = (HttpWebResponse)request.GetResponse();
                 Console.WriteLine(httpResponse.StatusDescription);
@@ -224,7 +224,11 @@ namespace SynoTec
                 dataStream.Close();
                 httpResponse.Close();
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                nIcon.ShowBalloonTip(10000, "Valtedor Update", "Connection Error.! Try Again.!", ToolTipIcon.Info);
+                return;
+            }
             int iVersionNo = 0;
             String sVersion = "";
             String sVersionInfo = "";

@@ -1,5 +1,5 @@
-// Stand-in for the product's update server: serves the files of one folder over HTTP, so the
-// update checks' "http://portal.vendor.example/UpdateInfo.meta" can be answered on this machine.
+// Stand-in for the product's update server: serves the files of one folder over HTTPS, so the
+// update checks' "https://portal.vendor.example/UpdateInfo.meta" can be answered on this machine.
 using System;
 using System.IO;
 using System.Net;
