@@ -127,9 +127,12 @@ namespace SynoTec
                 Process process = new Process();
                 process.StartInfo = info;
                 process.EnableRaisingEvents = true;
+                process.Exited += (s, ev) => process.Dispose();
                 try
                 {
                     process.Start();
+                    process.BeginOutputReadLine();
+                    process.BeginErrorReadLine();
                 }
                 catch (Exception)
                 { }
@@ -191,6 +194,7 @@ namespace SynoTec
                     HttpWebRequest requestValue = (HttpWebRequest)WebRequest.Create(strRequest);
                     requestValue.Method = "GET";
                     HttpWebResponse responseValue = (HttpWebResponse)requestValue.GetResponse();
+                    responseValue.Close();
                 }
                 catch (Exception) { }
             }
