@@ -364,12 +364,13 @@ namespace TelroTor
                     // back.
                     ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(OnValidateCertificate);
                     // The request exists only to trigger OnValidateCertificate; the response is
-                    // not read.
+                    // closed unread.
                     String url = "https://www.google.com";
                     HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(url);
                     webRequest.Method = "GET";
                     webRequest.UserAgent = "Mozilla/5.0 (Windows NT 6.2; WOW64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/46.0.2490.71 Safari/537.36";
                     HttpWebResponse response = (HttpWebResponse)webRequest.GetResponse();
+                    response.Close();
 
                 }
 
@@ -385,9 +386,8 @@ namespace TelroTor
             foreach(Process pc in pcs)
             {
 
-                // Substring match on the process name, so other processes whose name contains this
-                // one also count as another instance.
-                if (pc.ProcessName.Contains(currentProcess.ProcessName))
+                // Only a process with this one's name counts as another instance.
+                if (pc.ProcessName.Equals(currentProcess.ProcessName))
                 {
                     if (pc.Id == currentProcess.Id)
                         continue;
@@ -478,8 +478,9 @@ namespace TelroTor
                     Application.Current.ShutdownMode = ShutdownMode.OnExplicitShutdown;
                     Application.Current.Shutdown(0);
                 }
-                if (_args.ElementAt(1).Contains("AboutValtedor"))
+                else
                 {
+                    // "AboutValtedor" and any other argument.
                     Application.Current.ShutdownMode = ShutdownMode.OnExplicitShutdown;
                     Application.Current.Shutdown(0);
                 }
@@ -518,8 +519,9 @@ namespace TelroTor
                     Application.Current.ShutdownMode = ShutdownMode.OnExplicitShutdown;
                     Application.Current.Shutdown(0);
                 }
-                if (_args.ElementAt(1).Contains("AboutValtedor"))
+                else
                 {
+                    // "AboutValtedor" and any other argument.
                     Application.Current.ShutdownMode = ShutdownMode.OnExplicitShutdown;
                     Application.Current.Shutdown(0);
                 }
@@ -572,8 +574,13 @@ namespace TelroTor
                     if (pipeServer.IsConnected)
                     {
                         String receivedMessage = reader.ReadLine();
-                        // ReadLine returns null when the client disconnects, and then Contains
-                        // throws.
+                        // ReadLine returns null when the client disconnects: the server then waits
+                        // for the next client.
+                        if (receivedMessage == null)
+                        {
+                            pipeServer.Disconnect();
+                            continue;
+                        }
                         if (receivedMessage.Contains("AboutValtedor"))
                         {
                             // The Frame belongs to the UI thread, so it can only be changed
@@ -604,6 +611,8 @@ namespace TelroTor
 
                             // This reply is what the client's ReadLine is waiting for.
                             writer.WriteLine("PipeServer going to be closed");
+                            writer.Flush();
+                            pipeServer.WaitForPipeDrain();
                             pipeServer.Disconnect();
                             pipeServer.Dispose();
                             pipeServer.Close();
