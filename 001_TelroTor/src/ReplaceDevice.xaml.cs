@@ -84,9 +84,9 @@ namespace TelroTor
                 deviceTypeList.Add(adevice.UUID, adevice);
             }
 
-            // The "More devices" button appears only when there are more than 3 devices, although
-            // up to 5 fit on the first screen.
-            if (deviceTypeList.Count() > 3)
+            // The "More devices" button appears only when there are more devices than the 5 that
+            // fit on the first screen.
+            if (deviceTypeList.Count() > 5)
                 loadMoreDevicesButton.Visibility = System.Windows.Visibility.Visible;
 
             // Fills at most the first five slots, one per radio button and label pair;
@@ -137,12 +137,13 @@ namespace TelroTor
         }
 
         /// <summary>
-        /// Shows the next devices after currentDeviceIndex, reusing slots by index % 5. With 7
+        /// Shows the next five devices after currentDeviceIndex, reusing slots by index % 5. With 7
         /// devices, slots 1 and 2 get devices 6 and 7, and slots 3 to 5 keep their old text.
         /// </summary>
         private void load_more_devices(object sender, RoutedEventArgs e)
         {
             int localIndex = 0;
+            int currentDeviceIndexTmp = currentDeviceIndex;
             foreach (KeyValuePair<string, Device> pair in deviceTypeList)
             {
                 // This relies on the dictionary yielding entries in the same order on every pass.
@@ -183,6 +184,10 @@ namespace TelroTor
                 if (currentDeviceIndex >= deviceTypeList.Count)
                 {
                     currentDeviceIndex = 0;
+                    break;
+                }
+                if (currentDeviceIndex >= currentDeviceIndexTmp + 5)
+                {
                     break;
                 }
             }

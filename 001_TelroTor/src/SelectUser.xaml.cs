@@ -241,13 +241,13 @@ namespace TelroTor
                         winUser3 = winUser;
                     }
                     currentUserListIndex++;
-                    if (currentUserListIndex >= currentUserListIndexTmp + 3)
-                    {
-                        break;
-                    }
                     if (currentUserListIndex >= winUserList.Count)
                     {
                         currentUserListIndex = 0;
+                        break;
+                    }
+                    if (currentUserListIndex >= currentUserListIndexTmp + 3)
+                    {
                         break;
                     }
                 }
