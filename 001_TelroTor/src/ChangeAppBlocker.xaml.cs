@@ -148,8 +148,8 @@ namespace TelroTor
             String strBlockedExeList = resp.getArgumentForIndex("BlockedExeList");
             if (!strBlockedExeList.Equals("NIL"))
             {
-                // Service paths use '/', so they are normalised to '\' before matching install
-                // folders by substring.
+                // Service paths use '/', so they are normalised to '\' before each blocked path is
+                // matched to the install folder that holds it.
                 String bystrBlockedExeList = strBlockedExeList.Replace("/", "\\");
                 try
                 {
@@ -164,7 +164,7 @@ namespace TelroTor
                         // An entry with no ';', such as a browsed file path, gives index -1, so
                         // Substring throws and the catch stops the remaining rows.
                         app = app.Substring(0, index-1);
-                        if (bystrBlockedExeList.Contains(exe))
+                        if (bystrBlockedExeList.Split(',').Any(blocked => blocked.StartsWith(exe.TrimEnd('\\') + "\\")))
                         {
                             var item = new TreeViewItem { Header = new CheckBox { Content = app, IsChecked = true } };
                             item.Items.Add(new TreeViewItem { Header = exe });

@@ -21,7 +21,7 @@ namespace TelroTor
         private WinUser winUser;
         private String imagePath;
         private List<WinUser> winUserList;
-        private String selectedChild;
+        private String selectedChild = "";
 
         public String before(string input, string pos)
         {
@@ -35,7 +35,7 @@ namespace TelroTor
         public String after(string input, string pos)
         {
             int index = input.IndexOf(pos);
-            if (index == -1 || index == 0)
+            if (index == -1)
                 return "";
 
             return input.Substring(index + pos.Length);

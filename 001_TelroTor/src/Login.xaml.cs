@@ -190,7 +190,8 @@ namespace TelroTor
                     tmp = before(nextval, ";");
                     tmpWinSid = before(tmp, ",");
                     tmpChildId = after(tmp, ",");
-                    mapWSUserSIDToChildId.Add(tmpWinSid, Convert.ToInt32(tmpChildId));
+                    if (tmpChildId.Length != 0)
+                        mapWSUserSIDToChildId.Add(tmpWinSid, Convert.ToInt32(tmpChildId));
                     nextval = after(nextval, ";");
                 }
             }
@@ -300,6 +301,8 @@ namespace TelroTor
                     emailConfigured = false;
                 }
             }
+            if (adminInfo != null)
+                adminInfo.Close();
             // With no configured account the sign-up controls are shown and the login button is
             // narrowed and moved beside them.
             if (!emailConfigured)

@@ -96,6 +96,11 @@ namespace TelroTor
                                 NavigationService.Navigate(new ReplaceDevice(devicelist, UsernameBox.Text, passwordBox.Password));
                             }
                         }
+                        else
+                        {
+                            Login_failure_message_box.Content = "Communication failure..Try Again.!";
+                            UsernameBox.Text = ""; passwordBox.Password = "";
+                        }
                     }
                 }
                 else

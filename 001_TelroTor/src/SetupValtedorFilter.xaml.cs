@@ -190,14 +190,15 @@ namespace TelroTor
             }
             else
             {
-                // Map records are "sid,childId;". Unlike the child list loop, this one has no
-                // "EMPTY" check.
+                // Map records are "sid,childId;". As in the child list loop, "EMPTY" or a last
+                // record with no ";" gives an empty id and adds nothing.
                 while (reply.Length != 0)
                 {
                     arg = before(reply, ";");
                     definition = before(arg, ",");
                     data = after(arg, ",");
-                    userMap.Add(definition, Convert.ToInt32(data));
+                    if (data.Length != 0)
+                        userMap.Add(definition, Convert.ToInt32(data));
                     reply = after(reply, ";");
                 }
             }
