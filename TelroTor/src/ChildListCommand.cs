@@ -21,20 +21,4 @@ namespace TelroTor
             return mservice.SendCommand(this);
         }
     }
-
-    class GetWindowsUsersCommand : Command
-    {
-        public override int getCommandBuffer(ref StringBuilder buffer)
-        {
-            buffer.Append(((int)COMMAND.GET_WINDOWS_USERS).ToString());
-            buffer.Append(";");
-            return 0;
-        }
-
-        public override CommandResponse execute()
-        {
-            Service mservice = Service.Instance;
-            return mservice.SendCommand(this);
-        }
-    }
 }
