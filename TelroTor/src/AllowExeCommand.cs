@@ -6,7 +6,7 @@ namespace TelroTor
     {
         public override int getCommandBuffer(ref StringBuilder buffer)
         {
-            buffer.Append(((int)COMMAND.DEACTIVATE_USER).ToString());
+            buffer.Append(((int)COMMAND.ALLOW_EXE).ToString());
             buffer.Append(";");
             buffer.Append(getArgumentForIndex("User"));
             buffer.Append(";");

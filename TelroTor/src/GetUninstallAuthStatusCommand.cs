@@ -6,7 +6,7 @@ namespace TelroTor
     {
         public override int getCommandBuffer(ref StringBuilder buffer)
         {
-            buffer.Append(((int)COMMAND.SAVE_CONFIG).ToString());
+            buffer.Append(((int)COMMAND.GET_UNINSTALL_AUTH_STATUS).ToString());
             buffer.Append(";");
             return 0;
         }

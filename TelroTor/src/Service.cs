@@ -108,7 +108,7 @@ namespace TelroTor
                     c_resp.setArgument("UserMap", buffstr);
                     c_resp.setStatus(1);
                     break;
-                case (int)COMMAND.ACTIVATE_CHILD:
+                case (int)COMMAND.AUTHENTICATE:
                     if (!mPipe.read(ref length, ref buffstr))
                     {
                         return null;
@@ -116,7 +116,7 @@ namespace TelroTor
                     if (length == 0)
                         break;
                     c_resp.setArgument("cmd", command.ToString());
-                    // The activate reply carries a sequence number before the first ';'. A
+                    // The sign-in reply carries a sequence number before the first ';'. A
                     // non-zero value is handed to the pipe; zero leaves the current one unchanged.
                     // A reply without ';' makes before return "" and Convert.ToInt32 throw.
                     seqNo = Convert.ToInt32(before(buffstr, ";"));
@@ -135,7 +135,7 @@ namespace TelroTor
                         c_resp.setStatus(0);
                     }
                     break;
-                case (int)COMMAND.DEACTIVATE_CHILD:
+                case (int)COMMAND.SET_USER_MAP:
                     if (!mPipe.read(ref length, ref buffstr))
                     {
                         return null;
@@ -153,7 +153,7 @@ namespace TelroTor
                         c_resp.setStatus(0);
                     }
                     break;
-                case (int)COMMAND.ACTIVATE_USER:
+                case (int)COMMAND.BLOCK_EXE:
                     if (!mPipe.read(ref length, ref buffstr))
                     {
                         return null;
@@ -171,7 +171,7 @@ namespace TelroTor
                         c_resp.setStatus(0);
                     }
                     break;
-                case (int)COMMAND.DEACTIVATE_USER:
+                case (int)COMMAND.ALLOW_EXE:
                     if (!mPipe.read(ref length, ref buffstr))
                     {
                         return null;
@@ -200,7 +200,7 @@ namespace TelroTor
                     c_resp.setArgument("BlockedExeList", buffstr);
                     c_resp.setStatus(1);
                     break;
-                case (int)COMMAND.BLOCK_DEVICE:
+                case (int)COMMAND.GET_DEVICE_LIST:
                     if (!mPipe.read(ref length, ref buffstr))
                     {
                         return null;
@@ -211,7 +211,7 @@ namespace TelroTor
                     c_resp.setArgument("DeviceList", buffstr);
                     c_resp.setStatus(1);
                     break;
-                case (int)COMMAND.SAVE_CONFIG:
+                case (int)COMMAND.GET_UNINSTALL_AUTH_STATUS:
                     if (!mPipe.read(ref length, ref buffstr))
                     {
                         return null;
@@ -220,7 +220,8 @@ namespace TelroTor
                         break;
                     c_resp.setArgument("cmd", command.ToString());
                     c_resp.setArgument("Status", buffstr);
-                    // Unlike the other status replies, any non-empty save reply counts as success.
+                    // Unlike the other status replies, any non-empty uninstall status reply counts as
+                    // success.
                     c_resp.setStatus(1);
                     break;
                 case (int)COMMAND.GET_VERSION_INFO:
@@ -234,7 +235,7 @@ namespace TelroTor
                     c_resp.setArgument("VersionInfo", buffstr);
                     c_resp.setStatus(1);
                     break;
-                case (int)COMMAND.GET_UPDATE_DET:
+                case (int)COMMAND.GET_UPDATE_INFO:
                     if (!mPipe.read(ref length, ref buffstr))
                     {
                         return null;
@@ -245,7 +246,7 @@ namespace TelroTor
                     c_resp.setArgument("UpdateInfo", buffstr);
                     c_resp.setStatus(1);
                     break;
-                case (int)COMMAND.UPDATE_SERVICE:
+                case (int)COMMAND.SET_VERSION:
                     if (!mPipe.read(ref length, ref buffstr))
                     {
                         return null;

@@ -6,7 +6,7 @@ namespace TelroTor
     {
         public override int getCommandBuffer(ref StringBuilder buffer)
         {
-            buffer.Append(((int)COMMAND.DEACTIVATE_CHILD).ToString());
+            buffer.Append(((int)COMMAND.SET_USER_MAP).ToString());
             buffer.Append(";");
             buffer.Append(getArgumentForIndex("UserMap"));
             buffer.Append(";");
