@@ -15,7 +15,7 @@ namespace SynoTec
     {
         public override int getCommandBuffer(ref StringBuilder buffer)
         {
-            buffer.Append(0x300.ToString());
+            buffer.Append(((int)ValtedorReadCommand.NOTIFIER_ENABLE_CMD).ToString());
             buffer.Append(";");
             buffer.Append(getArgumentForIndex("User"));
             buffer.Append(";");

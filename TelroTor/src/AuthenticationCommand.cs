@@ -11,7 +11,7 @@ namespace TelroTor
     {
         public override int getCommandBuffer(ref StringBuilder buffer)
         {  
-            buffer.Append(2);
+            buffer.Append((int)COMMAND.AUTHENTICATE);
             buffer.Append(';');
             buffer.Append(mArgList["UserName"]);
             buffer.Append(';');

@@ -10,7 +10,7 @@ namespace TelroTor
     {
         public override int getCommandBuffer(ref StringBuilder buffer)
         {
-            buffer.Append(515.ToString());
+            buffer.Append(((int)COMMAND.BLOCK_EXE).ToString());
             buffer.Append(";");
             // getArgumentForIndex throws if any of these three arguments was never set.
             buffer.Append(getArgumentForIndex("User"));

@@ -7,7 +7,7 @@ namespace TelroTor
         //User
         public override int getCommandBuffer(ref StringBuilder buffer)
         {
-            buffer.Append(518.ToString());
+            buffer.Append(((int)COMMAND.GET_BLOCKED_EXE).ToString());
             buffer.Append(";");
             buffer.Append(getArgumentForIndex("User"));
             buffer.Append(";");

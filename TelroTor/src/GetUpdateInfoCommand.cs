@@ -6,7 +6,7 @@ namespace TelroTor
     {
         public override int getCommandBuffer(ref StringBuilder buffer)
         {
-            buffer.Append(523.ToString());
+            buffer.Append(((int)COMMAND.GET_UPDATE_INFO).ToString());
             buffer.Append(";");
             return 0;
         }

@@ -423,8 +423,8 @@ namespace TelroTor
                         CallBack cb = new CallBack(EnumReportApp.Report);
                         EnumReportApp.EnumWindows(cb, 0);
                         IntPtr handle = EnumReportApp.Handle;
-                        // 1 is SW_SHOWNORMAL, which restores the window if it is minimized.
-                        WinApi.ShowWindow(handle, 1);
+                        // SW_SHOWNORMAL restores the window if it is minimized.
+                        WinApi.ShowWindow(handle, WinApi.SW_SHOWNORMAL);
                         WinApi.SetForegroundWindow(handle);
                         currentProcess.Kill();
                     }
@@ -596,7 +596,7 @@ namespace TelroTor
                             CallBack cb = new CallBack(EnumReportApp.Report);
                             EnumReportApp.EnumWindows(cb, 0);
                             IntPtr handle = EnumReportApp.Handle;
-                            WinApi.ShowWindow(handle, 1);
+                            WinApi.ShowWindow(handle, WinApi.SW_SHOWNORMAL);
                             WinApi.SetForegroundWindow(handle);
 
                             // After Disconnect, IsConnected turns false and the loop waits for the

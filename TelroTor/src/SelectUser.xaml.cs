@@ -387,7 +387,7 @@ namespace TelroTor
     {
         public override int getCommandBuffer(ref StringBuilder buffer)
         {
-            buffer.Append(521.ToString());
+            buffer.Append(((int)COMMAND.GET_VERSION_INFO).ToString());
             buffer.Append(";");
             return 0;
         }

@@ -11,7 +11,7 @@ namespace TelroTor
     {
         public override int getCommandBuffer(ref StringBuilder buffer)
         {
-            buffer.Append(522.ToString());
+            buffer.Append(((int)COMMAND.SET_VERSION).ToString());
             buffer.Append(";");
             buffer.Append(getArgumentForIndex("V1"));
             buffer.Append(";");
