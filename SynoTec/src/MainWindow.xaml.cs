@@ -237,7 +237,7 @@ namespace SynoTec
             String sVersion = "";
             String sVersionInfo = "";
             String sUrl = "";
-            String sUserUrl = "";
+            String sVersionNo = "";
             response = after(response, "Version: ");
             sVersion = before(response, "\n");
             response = after(response, "\n");
@@ -250,11 +250,11 @@ namespace SynoTec
             {
                 if (sVersion.ElementAt(i) != '.')
                 {
-                    sUserUrl = sUserUrl + sVersion.ElementAt(i);
+                    sVersionNo = sVersionNo + sVersion.ElementAt(i);
                 }
             }
-            if (!sUserUrl.Equals(""))
-                iVersionNo = Convert.ToInt32(sUserUrl);
+            if (!sVersionNo.Equals(""))
+                iVersionNo = Convert.ToInt32(sVersionNo);
             String sMsg = currentVersion + "::" + sVersion + "::" + sUrl + "::" + sVersionInfo + "::";
             if (iVersionNo != 0 && iVersionNo > cVersion)
             {

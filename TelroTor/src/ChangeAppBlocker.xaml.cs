@@ -138,10 +138,10 @@ namespace TelroTor
             this.UserNameLabel.Content = this.winUser.getUserName();
             // The list is rebuilt before the tree is filled, so row i always matches exeList[i].
             getInstalledSoftwares();
-            GetBlockedExeListCommand ref1 = new GetBlockedExeListCommand();
-            ref1.setArgument("User", winUser.getUserName());
+            GetBlockedExeListCommand blockedListCommand = new GetBlockedExeListCommand();
+            blockedListCommand.setArgument("User", winUser.getUserName());
             CommandResponse resp = new CommandResponse();
-            resp = ref1.execute();
+            resp = blockedListCommand.execute();
             // If the blocked-list request fails the tree stays empty.
             if (resp.getStatus() != 1)
                 return;
@@ -150,7 +150,7 @@ namespace TelroTor
             {
                 // Service paths use '/', so they are normalised to '\' before each blocked path is
                 // matched to the install folder that holds it.
-                String bystrBlockedExeList = strBlockedExeList.Replace("/", "\\");
+                String blockedPaths = strBlockedExeList.Replace("/", "\\");
                 try
                 {
                     AppTreeView.Items.Clear();
@@ -164,7 +164,7 @@ namespace TelroTor
                         // An entry with no ';', such as a browsed file path, gives index -1, so
                         // Substring throws and the catch stops the remaining rows.
                         app = app.Substring(0, index-1);
-                        if (bystrBlockedExeList.Split(',').Any(blocked => blocked.StartsWith(exe.TrimEnd('\\') + "\\")))
+                        if (blockedPaths.Split(',').Any(blocked => blocked.StartsWith(exe.TrimEnd('\\') + "\\")))
                         {
                             var item = new TreeViewItem { Header = new CheckBox { Content = app, IsChecked = true } };
                             item.Items.Add(new TreeViewItem { Header = exe });
@@ -182,7 +182,7 @@ namespace TelroTor
             else
             {
                 // "NIL" means nothing is blocked, so every row is added without a check mark.
-                String bystrBlockedExeList = strBlockedExeList.Replace("/", "\\");
+                String blockedPaths = strBlockedExeList.Replace("/", "\\");
                 try
                 {
                     AppTreeView.Items.Clear();
@@ -215,10 +215,10 @@ namespace TelroTor
 
         private void save_Click(object sender, RoutedEventArgs e)
         {
-            BlockExeCommand bref1 = null;
-            AllowExeCommand aref1 = null;
+            BlockExeCommand blockCommand = null;
+            AllowExeCommand allowCommand = null;
             CommandResponse resp = null;
-            List<String> objList = new List<String>();
+            List<String> exePaths = new List<String>();
             for (int i = 0; i < AppTreeView.Items.Count; i++)
             {
                 TreeViewItem item = (TreeViewItem)AppTreeView.Items.GetItemAt(i);
@@ -231,25 +231,25 @@ namespace TelroTor
                     // its whole path.
                     exe = after(exe, "; ");
                     if (!exe.Equals(""))
-                        ProcessDirectory(exe, ref objList);
+                        ProcessDirectory(exe, ref exePaths);
                     else
-                        objList.Add(exeList.ElementAt(i));
+                        exePaths.Add(exeList.ElementAt(i));
                 }
             }
             String blackList = "";
             // Some checked rows send a comma-joined block list; none checked sends "Clear" to
             // allow everything.
-            if (objList.Count > 0)
+            if (exePaths.Count > 0)
             {
-                for (int i = 0; i < objList.Count; i++)
-                    blackList += objList.ElementAt(i) + ",";
+                for (int i = 0; i < exePaths.Count; i++)
+                    blackList += exePaths.ElementAt(i) + ",";
                 // Drops the trailing comma, e.g. "a,b," becomes "a,b".
                 blackList = blackList.Substring(0, blackList.Length - 1);
-                bref1 = new BlockExeCommand();
-                bref1.setArgument("User", winUser.getUserName());
-                bref1.setArgument("UserSid", winUser.getUserSid());
-                bref1.setArgument("BlackList", blackList);
-                resp = bref1.execute();
+                blockCommand = new BlockExeCommand();
+                blockCommand.setArgument("User", winUser.getUserName());
+                blockCommand.setArgument("UserSid", winUser.getUserSid());
+                blockCommand.setArgument("BlackList", blackList);
+                resp = blockCommand.execute();
                 if (resp.getStatus() == 1)
                 {
                     winUser.setAppBlockerStatus(true);
@@ -257,11 +257,11 @@ namespace TelroTor
             }
             else
             {
-                aref1 = new AllowExeCommand();
-                aref1.setArgument("User", winUser.getUserName());
-                aref1.setArgument("UserSid", winUser.getUserSid());
-                aref1.setArgument("AllowList", "Clear");
-                resp = aref1.execute();
+                allowCommand = new AllowExeCommand();
+                allowCommand.setArgument("User", winUser.getUserName());
+                allowCommand.setArgument("UserSid", winUser.getUserSid());
+                allowCommand.setArgument("AllowList", "Clear");
+                resp = allowCommand.execute();
                 if (resp.getStatus() == 1)
                 {
                     winUser.setAppBlockerStatus(false);

@@ -62,8 +62,8 @@ namespace TelroTor
             worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_RunWorkerCompleted);
 
             ImageBrush tempImageBrush = new ImageBrush();
-            String tempVar = AppDomain.CurrentDomain.BaseDirectory + "Images\\" + "ic_back.png"; 
-            tempImageBrush.ImageSource = new BitmapImage(new Uri(tempVar));
+            String backImagePath = AppDomain.CurrentDomain.BaseDirectory + "Images\\" + "ic_back.png"; 
+            tempImageBrush.ImageSource = new BitmapImage(new Uri(backImagePath));
             backImage.Fill = tempImageBrush;
 
             UserNameLabel.Content = winUser.getUserName();

@@ -89,10 +89,10 @@ namespace TelroTor
                     // structs.
                     NetworkAPI.NetApiBufferFree(bufptr);
                 }
-                WinUser winhuamn;
+                WinUser user;
                 foreach (ManagementObject mObj in collection)
                 {
-                    winhuamn = new WinUser();
+                    user = new WinUser();
                     // AccountType 512 marks a normal account; the matching filter keeps only
                     // local, enabled ones.
                     if (mObj["Name"].ToString() == "Administrator" || mObj["Name"].ToString() == "HomeGroupUser$" || mObj["AccountType"].ToString() != "512" || mObj["LocalAccount"].ToString() == "False" || mObj["Disabled"].ToString() == "True")
@@ -105,9 +105,9 @@ namespace TelroTor
                         // FullName is preferred as the display name and Name is used when it is
                         // empty.
                         if (mObj["FullName"].Equals(""))
-                            winhuamn.setUserName(mObj["Name"].ToString());
+                            user.setUserName(mObj["Name"].ToString());
                         else
-                            winhuamn.setUserName(mObj["FullName"].ToString());
+                            user.setUserName(mObj["FullName"].ToString());
 
                         // The privilege from NetUserEnum is matched by account name; with no match
                         // the user type stays unset.
@@ -117,20 +117,20 @@ namespace TelroTor
                             {
                                 if (userlist[i].usri1_priv == 0)
                                 {
-                                    winhuamn.setUserType("Guest User");
+                                    user.setUserType("Guest User");
                                 }else if (userlist[i].usri1_priv == 1){
-                                    winhuamn.setUserType("Standard User");
+                                    user.setUserType("Standard User");
                                 }else if (userlist[i].usri1_priv == 2)
                                 {
-                                    winhuamn.setUserType("Admin User");
+                                    user.setUserType("Admin User");
                                 }
                             }
                         }
-                        winhuamn.setUserSid(mObj["SID"].ToString());
+                        user.setUserSid(mObj["SID"].ToString());
                         // Placeholder child id -1 until getChildList assigns the mapping.
-                        winhuamn.setChildId("-1");
-                        winhuamn.setChildUser("");
-                        winuser.Add(winhuamn);
+                        user.setChildId("-1");
+                        user.setChildUser("");
+                        winuser.Add(user);
                     }
                 }
             }
@@ -245,9 +245,9 @@ namespace TelroTor
                         if (uninstallAuthResponse.getArgumentForIndex("Status") == "PASSED")
                         {
                             Process[] notifier = Process.GetProcessesByName("SynoTec");
-                            for (int year = 0; year < notifier.Length; year++)
+                            for (int i = 0; i < notifier.Length; i++)
                             {
-                                Process p = notifier[year];
+                                Process p = notifier[i];
                                 p.Kill();
                             }
                             Application.Current.ShutdownMode = ShutdownMode.OnMainWindowClose;

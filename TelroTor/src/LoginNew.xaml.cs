@@ -66,8 +66,8 @@ namespace TelroTor
                     }
                     else
                     {
-                        GetDeviceListCommand getAppCmd = new GetDeviceListCommand();
-                        cResponse = getAppCmd.execute();
+                        GetDeviceListCommand getDeviceListCmd = new GetDeviceListCommand();
+                        cResponse = getDeviceListCmd.execute();
                         if (cResponse.getStatus() == 1)
                         {
                             string devicelist = cResponse.getArgumentForIndex("DeviceList");

@@ -108,7 +108,7 @@ namespace TelroTor
         static List<string> exeList = new List<string>();
 
         bool updateFlag = false;
-        bool flag = false;
+        bool aboutFlag = false;
         bool uninstallFlag = false;
 
 
@@ -291,7 +291,7 @@ namespace TelroTor
                 if (_args.ElementAt(1).Contains("AboutValtedor"))
                 {
                     this._mainFrame.Source = new Uri("AboutPage.xaml", UriKind.Relative);
-                    flag = true;
+                    aboutFlag = true;
                 }
 
                     if (_args.ElementAt(1).Contains("Update:") || _args.ElementAt(1).Contains("ValtedorUptodate:"))
@@ -393,7 +393,7 @@ namespace TelroTor
                         continue;
                     // Another copy is already running: requests go to it over the pipe, otherwise
                     // its window is brought forward and this process ends.
-                    if (flag || updateFlag || uninstallFlag)
+                    if (aboutFlag || updateFlag || uninstallFlag)
                     {
                         NamedPipeClientStream pipeClient = new NamedPipeClientStream("ValtedorPipe");
                         // Connect has no timeout, so this blocks until the running copy's server
@@ -404,7 +404,7 @@ namespace TelroTor
                         writer.WriteLine(_args.ElementAt(1));
                         writer.Flush();
 
-                        if (flag)
+                        if (aboutFlag)
                         {
                             // For "About" no reply is read; this copy exits right after sending.
                             currentProcess.Kill();

@@ -179,8 +179,8 @@ namespace TelroTor
                 uArgs = after(uArgs, ";");
             }
             
-            GetSysMobiUserMapCommand gsmumc = new GetSysMobiUserMapCommand();
-            response = gsmumc.execute();
+            GetSysMobiUserMapCommand userMapCommand = new GetSysMobiUserMapCommand();
+            response = userMapCommand.execute();
             reply = response.getArgumentForIndex("UserMap");
             int filteringMode = 0;
             // "Disabled" means filtering is off for every account, so no map is parsed.
