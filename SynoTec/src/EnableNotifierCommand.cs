@@ -27,8 +27,7 @@ namespace SynoTec
         {
             try
             {
-                Service pService = Service.Instance;
-                String response = pService.SendCommand(this);
+                String response = Service.Instance.SendCommand(this);
                 String path;
                 if (response.Equals("FilterDisabled"))
                 {

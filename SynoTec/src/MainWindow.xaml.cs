@@ -53,8 +53,7 @@ namespace SynoTec
         }
         private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
-            Service pService = Service.Instance;
-            command = pService.GetNotificationCommand();
+            command = Service.Instance.GetNotificationCommand();
         }
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {

@@ -27,8 +27,7 @@ namespace TelroTor
 
         public override CommandResponse execute()
         {
-            Service service = Service.Instance;
-            return service.SendCommand(this);
+            return Service.Instance.SendCommand(this);
         }
         
     }

@@ -24,8 +24,7 @@ namespace TelroTor
 
         public override CommandResponse execute()
         {
-            Service service = Service.Instance;
-            return service.SendCommand(this);
+            return Service.Instance.SendCommand(this);
         }
     }
 }

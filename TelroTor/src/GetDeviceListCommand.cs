@@ -17,8 +17,7 @@ namespace TelroTor
 
         public override CommandResponse execute()
         {
-            Service ser = Service.Instance;
-            return ser.SendCommand(this);
+            return Service.Instance.SendCommand(this);
         }
         
     }

@@ -13,8 +13,7 @@ namespace TelroTor
 
         public override CommandResponse execute()
         {
-            Service mservice = Service.Instance;
-            return mservice.SendCommand(this);
+            return Service.Instance.SendCommand(this);
         }
     }
 }

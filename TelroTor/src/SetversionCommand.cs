@@ -28,8 +28,7 @@ namespace TelroTor
         /// </summary>
         public override CommandResponse execute()
         {
-            Service service = Service.Instance;
-            return service.SendCommand(this);
+            return Service.Instance.SendCommand(this);
         }
     }
 }
