@@ -24,7 +24,7 @@ namespace SynoTec
             try
             {
                 String path ;
-                if ((getArgumentForIndex("Status").Contains("FilterDisabled")))
+                if (getArgumentForIndex("Status").Contains("FilterDisabled"))
                 {
                     path = AppDomain.CurrentDomain.BaseDirectory + "Images\\disabled.ico";
                     if (notifyIcon.Icon != null)
@@ -46,7 +46,7 @@ namespace SynoTec
             }
             catch (Exception e)
             {
-            };
+            }
             return false;
         }
     }

@@ -45,7 +45,6 @@ namespace SynoTec
         public MainWindow()
         {
             InitializeComponent();
-            string ImagePath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData);
             worker.DoWork += worker_DoWork;
             worker.RunWorkerCompleted += worker_RunWorkerCompleted;
             this.Visibility = System.Windows.Visibility.Collapsed;
@@ -187,7 +186,6 @@ namespace SynoTec
             {
                 try
                 {
-                    RemoteCertificateValidationCallback callback = ServicePointManager.ServerCertificateValidationCallback;
                     ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(OnValidateCertificate);
                     string strRequest = "https://www.google.com";
                     HttpWebRequest requestValue = (HttpWebRequest)WebRequest.Create(strRequest);

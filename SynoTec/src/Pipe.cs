@@ -32,9 +32,8 @@ namespace SynoTec
                 pClient = new NamedPipeClientStream(".", "synotec_pipe", PipeDirection.InOut, PipeOptions.None);
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                String exception = ex.Message.ToString();
                 throw;
             }
         }
@@ -145,8 +144,7 @@ namespace SynoTec
             try
             {
                 pClient.ReadMode = PipeTransmissionMode.Byte;
-                Byte[] bInput = new Byte[4];
-                bInput = BitConverter.GetBytes(buff.Length);
+                Byte[] bInput = BitConverter.GetBytes(buff.Length);
                 byte[] bBytes = Encoding.Unicode.GetBytes(buff);
                 int a = bBytes.Length;
                 int writeNumOfBytes = bInput.Length;

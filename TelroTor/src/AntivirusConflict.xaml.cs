@@ -23,7 +23,7 @@ namespace TelroTor
             String imagePath;
             try
             {
-                imagePath = Convert.ToString(AppDomain.CurrentDomain.BaseDirectory + "Images\\kaspersky_logo.png");
+                imagePath = AppDomain.CurrentDomain.BaseDirectory + "Images\\kaspersky_logo.png";
                 src = new BitmapImage(new Uri(imagePath));
             }
             catch (Exception ex) {
@@ -36,7 +36,7 @@ namespace TelroTor
             kasLogo.Source = src;
             try
             {
-                imagePath = Convert.ToString(AppDomain.CurrentDomain.BaseDirectory + "Images\\valtedorWarning.png");
+                imagePath = AppDomain.CurrentDomain.BaseDirectory + "Images\\valtedorWarning.png";
                 src = new BitmapImage(new Uri(imagePath));
             }
             catch (Exception ex)

@@ -140,8 +140,7 @@ namespace TelroTor
             getInstalledSoftwares();
             GetBlockedExeListCommand blockedListCommand = new GetBlockedExeListCommand();
             blockedListCommand.setArgument("User", winUser.getUserName());
-            CommandResponse resp = new CommandResponse();
-            resp = blockedListCommand.execute();
+            CommandResponse resp = blockedListCommand.execute();
             // If the blocked-list request fails the tree stays empty.
             if (resp.getStatus() != 1)
                 return;
@@ -182,7 +181,6 @@ namespace TelroTor
             else
             {
                 // "NIL" means nothing is blocked, so every row is added without a check mark.
-                String blockedPaths = strBlockedExeList.Replace("/", "\\");
                 try
                 {
                     AppTreeView.Items.Clear();

@@ -207,7 +207,6 @@ namespace TelroTor
                     color1.G = 246;
                     color1.B = 243;
                     borderTmp.Background = new SolidColorBrush(color1);
-                    borderTmp.Background = new SolidColorBrush(color1);
                 }
             }
             foreach (System.Windows.Controls.RadioButton radioButtonTmp in radioButtonList)

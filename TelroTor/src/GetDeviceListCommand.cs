@@ -10,7 +10,7 @@ namespace TelroTor
         /// </summary>
         public override int getCommandBuffer(ref StringBuilder buffer)
         {
-            buffer.Append(((int)ValtedorReadCommand.UI_GET_DEVICE_LIST_CMD));
+            buffer.Append((int)ValtedorReadCommand.UI_GET_DEVICE_LIST_CMD);
             buffer.Append(";");
             return 0;
         }

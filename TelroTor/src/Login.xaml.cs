@@ -490,7 +490,6 @@ namespace TelroTor
 
         private void login_click(object sender, RoutedEventArgs e)
         {
-            string thisExePath = AppDomain.CurrentDomain.BaseDirectory;
             Login_failure_message_box.Content = "Authenticating...please wait...";
             Login_failure_message_box.Visibility = Visibility.Visible;
             // Only empty fields and a missing "@" are checked locally before the request is sent.

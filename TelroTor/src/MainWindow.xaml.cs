@@ -358,10 +358,7 @@ namespace TelroTor
             {
                 try
                 {
-                    RemoteCertificateValidationCallback oldCallback;
-                    oldCallback = ServicePointManager.ServerCertificateValidationCallback;
-                    // The callback is replaced for the whole process; oldCallback is never put
-                    // back.
+                    // The callback is replaced for the whole process.
                     ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(OnValidateCertificate);
                     // The request exists only to trigger OnValidateCertificate; the response is
                     // closed unread.

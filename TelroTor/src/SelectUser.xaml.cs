@@ -358,7 +358,7 @@ namespace TelroTor
             if (serverVerText.Equals("") == false)
                 serverVersion = Convert.ToInt32(serverVerText);
 
-            GetVersionCommand cVersion = new GetVersionCommand(); ;
+            GetVersionCommand cVersion = new GetVersionCommand();
             CommandResponse pResponse = cVersion.execute();
             if (pResponse.getStatus() == 1)
             {
