@@ -73,7 +73,7 @@ namespace TelroTor
             selectedUserType.Content = winUser.getUserType();
 
             tempImageBrushProfile.ImageSource = new BitmapImage(new Uri(imagePath));
-            selectedUserImage.Fill = tempImageBrushProfile; //Setting image for 
+            selectedUserImage.Fill = tempImageBrushProfile;
 
             childUserList.Add(" DISABLE WEB FILTERING");
             foreach (KeyValuePair<int, string> kvp in childList)

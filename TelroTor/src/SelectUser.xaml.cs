@@ -101,7 +101,7 @@ namespace TelroTor
                     UserImage3.Visibility = Visibility.Hidden;
                     user3label.Visibility = Visibility.Hidden;
                     user3typelabel.Visibility = Visibility.Hidden;
-                    UserImage2.Fill = tempImageBrush; //Setting image for 
+                    UserImage2.Fill = tempImageBrush;
                     user2label.Content = winUser.getUserName();
                     user2typelabel.Content = winUser.getUserType();
 
@@ -110,7 +110,7 @@ namespace TelroTor
                 }
                 else if (currentUserListIndex % 3 == 0)
                 {
-                    UserImage1.Fill = tempImageBrush; //Setting image for 
+                    UserImage1.Fill = tempImageBrush;
                     user1label.Content = winUser.getUserName();
                     user1typelabel.Content = winUser.getUserType();
 
@@ -119,7 +119,7 @@ namespace TelroTor
                 }
                 else if (currentUserListIndex % 3 == 1)
                 {
-                    UserImage2.Fill = tempImageBrush; //Setting image for 
+                    UserImage2.Fill = tempImageBrush;
                     user2label.Content = winUser.getUserName();
                     user2typelabel.Content = winUser.getUserType();
                     imagePath2 = imagePath;
@@ -133,7 +133,7 @@ namespace TelroTor
                 }
                 else if (currentUserListIndex % 3 == 2)
                 {
-                    UserImage3.Fill = tempImageBrush; //Setting image for 
+                    UserImage3.Fill = tempImageBrush;
                     user3label.Content = winUser.getUserName();
                     user3typelabel.Content = winUser.getUserType();
                     imagePath3 = imagePath;
@@ -217,7 +217,7 @@ namespace TelroTor
                     }
                     if (currentUserListIndex % 3 == 0)
                     {
-                        UserImage1.Fill = tempImageBrush; //Setting image for 
+                        UserImage1.Fill = tempImageBrush;
                         user1label.Content = winUser.getUserName();
                         user1typelabel.Content = winUser.getUserType();
 
@@ -226,7 +226,7 @@ namespace TelroTor
                     }
                     else if (currentUserListIndex % 3 == 1)
                     {
-                        UserImage2.Fill = tempImageBrush; //Setting image for 
+                        UserImage2.Fill = tempImageBrush;
                         user2label.Content = winUser.getUserName();
                         user2typelabel.Content = winUser.getUserType();
                         imagePath2 = imagePath;
@@ -234,7 +234,7 @@ namespace TelroTor
                     }
                     else if (currentUserListIndex % 3 == 2)
                     {
-                        UserImage3.Fill = tempImageBrush; //Setting image for 
+                        UserImage3.Fill = tempImageBrush;
                         user3label.Content = winUser.getUserName();
                         user3typelabel.Content = winUser.getUserType();
                         imagePath3 = imagePath;
