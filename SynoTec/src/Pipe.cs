@@ -146,21 +146,21 @@ namespace SynoTec
                 pClient.ReadMode = PipeTransmissionMode.Byte;
                 Byte[] bInput = BitConverter.GetBytes(buff.Length);
                 byte[] bBytes = Encoding.Unicode.GetBytes(buff);
-                int a = bBytes.Length;
+                int unicodeByteCount = bBytes.Length;
                 int writeNumOfBytes = bInput.Length;
                 //This is done to convert 2byte characters to proper ansii characters.
-                byte[] noBytes = new byte[a/2];
+                byte[] ansiBytes = new byte[unicodeByteCount/2];
                  int p = 0;
                 int k = 0;
-                while (p < a) { 
-		            noBytes[k] = bBytes[p];
+                while (p < unicodeByteCount) { 
+		            ansiBytes[k] = bBytes[p];
                     p = p + 2;
 			        k = k + 1;
 	                }        
 
                 pClient.Write(bInput, 0, writeNumOfBytes);
                 Thread.Sleep(1000);
-                pClient.Write(noBytes, 0, a/2);
+                pClient.Write(ansiBytes, 0, unicodeByteCount/2);
 
             }
             catch (IOException e) { return false; }

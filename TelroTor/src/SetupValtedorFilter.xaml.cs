@@ -163,19 +163,19 @@ namespace TelroTor
             string reply = response.getArgumentForIndex("ChildList");
             Dictionary<string, int> userMap = new Dictionary<string, int>();
             string uArgs = reply;
-            string arg, definition, data;
+            string arg, key, data;
             // The reply is records ending in ";", each "id,x,name"; the middle field is skipped.
             // For "3,a,Sam;" the entry 3 -> "Sam" is added. A reply of "EMPTY" or "" adds nothing.
             while (uArgs.Length != 0 && !uArgs.Equals("EMPTY"))
             {
                 arg = before(uArgs, ";");
-                definition = before(arg, ",");
+                key = before(arg, ",");
                 arg = after(arg, ",");
                 arg = after(arg, ",");
                 data = arg;
                 // Records with an empty name are skipped, but a repeated id makes Add throw.
                 if (data.Length != 0)
-                    childList.Add(Convert.ToInt32(definition), data);
+                    childList.Add(Convert.ToInt32(key), data);
                 uArgs = after(uArgs, ";");
             }
             
@@ -195,10 +195,10 @@ namespace TelroTor
                 while (reply.Length != 0)
                 {
                     arg = before(reply, ";");
-                    definition = before(arg, ",");
+                    key = before(arg, ",");
                     data = after(arg, ",");
                     if (data.Length != 0)
-                        userMap.Add(definition, Convert.ToInt32(data));
+                        userMap.Add(key, Convert.ToInt32(data));
                     reply = after(reply, ";");
                 }
             }
