@@ -201,7 +201,7 @@ namespace TelroTor
             {
                 if (configDisabled == 1)
                 {
-                    winUserList[index].setChildId(Convert.ToString(0));
+                    winUserList[index].setChildId("0");
                     winUserList[index].setChildUser(" DISABLE WEB FILTERING");
                 }
                 else
@@ -218,7 +218,7 @@ namespace TelroTor
                     }
                     catch (KeyNotFoundException e)
                     {
-                        winUserList[index].setChildId(Convert.ToString(0));
+                        winUserList[index].setChildId("0");
                         winUserList[index].setChildUser(" DISABLE WEB FILTERING");
                     }
                 }

@@ -210,7 +210,7 @@ namespace TelroTor
             {
                 if(filteringMode == 1)
                 {
-                    winUserList[i].setChildId(Convert.ToString(0));
+                    winUserList[i].setChildId("0");
                     winUserList[i].setChildUser(" DISABLE WEB FILTERING");
                     SetupValtedorFilter.webSliderStateChanged = true;
                     webFilterStatus.Content = "Web is not filtered";
@@ -238,7 +238,7 @@ namespace TelroTor
                     }
                     catch (KeyNotFoundException)
                     {
-                        winUserList[i].setChildId(Convert.ToString(0));
+                        winUserList[i].setChildId("0");
                         winUserList[i].setChildUser(" DISABLE WEB FILTERING");
                         if (winUser.getUserSid().Equals(winUserList[i].getUserSid()))
                         {
